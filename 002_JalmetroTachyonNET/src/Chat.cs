@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace Jalmetro.TachyonNET
 {
-    using TResult = Int32;
 
 	/// <summary>
 	/// Static entry points for chat. Each request method checks platform support first, then hands

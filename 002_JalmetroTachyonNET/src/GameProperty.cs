@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace Jalmetro.TachyonNET
 {
-    using TResult = Int32;
     public static class GameProperty
     {
         /// <summary>

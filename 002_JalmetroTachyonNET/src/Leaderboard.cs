@@ -1,0 +1,9 @@
+namespace Jalmetro.TachyonNET
+{
+    public static class Leaderboard
+    {
+        public enum AvatarSize
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Jalmetro.TachyonNET
+{
+    public enum PlayerStatus
+    {
+    }
+}
