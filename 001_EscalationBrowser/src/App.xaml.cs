@@ -41,7 +41,7 @@ namespace EscalationBrowser
         public string SteamName { get; set; }
         public ulong SteamId { get; set; }
         public Guid TachyonPersonaId { get; set; }
-        private CallResult<EncryptedAppTicketResponse_t> ticketResponse;
+        private Steamworks.CallResult<EncryptedAppTicketResponse_t> ticketResponse;
 
         public List<MatchMakerItem> rankedGamesList = new List<MatchMakerItem>();
         public List<MatchMakerItem> customGamesList = new List<MatchMakerItem>();
@@ -83,14 +83,14 @@ namespace EscalationBrowser
                     // pull some information about the tachyon environment. This is used for when
                     // you make raw api calls to tachyon servers out side of the normal tachyon sdk
 
-                    tachyonEnvironment = await Tachyon.GetTachyonServerIdentity().RunAsTask();
+                    tachyonEnvironment = await Tachyon.GetTachyonServerIdentity().RunAsTask<ServerIdentityResponse_t>();
                     Console.WriteLine(String.Format("Connected to Tachyon: {0}", tachyonEnvironment.identity));
 
                     // make the steam login call, and wait 
                     byte[] ticket = await GetSteamEncryptedAppTicketAsync();
                     ulong steamId = SteamUser.GetSteamID().m_SteamID;
 
-                    var authResponse = await Tachyon.SteamAuthenticate(steamId, ticket, (uint)ticket.Length).RunAsTask();
+                    var authResponse = await Tachyon.SteamAuthenticate(steamId, ticket, (uint)ticket.Length).RunAsTask<AuthenticateResponse_t>();
                     // Round-trips through a string to turn the SDK persona id into a Guid. Any
                     // text that is not a Guid throws.
                     this.TachyonPersonaId = Guid.Parse(authResponse.personaId.ToString());
@@ -98,7 +98,7 @@ namespace EscalationBrowser
                     Console.WriteLine(String.Format("Tachyon PersonaId: {0}", TachyonPersonaId));
 
                     // Create tachyon persistent connection 
-                    await Tachyon.CreatePersistentConnection().RunAsTask();
+                    await Tachyon.CreatePersistentConnection().RunAsTask<PersistentConnectionResponse_t>();
 
                     // Enable the chat now
                     MenuItem chatMenuItem = (MenuItem)tb.ContextMenu.Items[1];
@@ -133,7 +133,7 @@ namespace EscalationBrowser
             
             // Runs after Steam is shut down. An exit before startup connected to Tachyon still
             // goes through this call.
-            await Tachyon.ClosePersistentConnection().RunAsTask();
+            await Tachyon.ClosePersistentConnection().RunAsTask<PersistentConnectionResponse_t>();
             Tachyon.Shutdown();
             try
             {
@@ -156,7 +156,7 @@ namespace EscalationBrowser
             SteamAPICall_t call = SteamUser.RequestEncryptedAppTicket(rgubTicket, rgubTicket.Length);
             if (call != SteamAPICall_t.Invalid )
             {
-                ticketResponse = new CallResult<EncryptedAppTicketResponse_t>();
+                ticketResponse = new Steamworks.CallResult<EncryptedAppTicketResponse_t>();
                 ticketResponse.Set(call, (EncryptedAppTicketResponse_t msg, bool ioFail) =>
                 {
                     if (ioFail)

@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Collections.ObjectModel;
 using Jalmetro.TachyonNET;
-using Jalmetro.TachyonNET.Chat;
+using static Jalmetro.TachyonNET.Chat;
 using System.Runtime.InteropServices;
 
 namespace EscalationBrowser
