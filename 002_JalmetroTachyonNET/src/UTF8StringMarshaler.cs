@@ -30,8 +30,7 @@ namespace Jalmetro.TachyonNET
 
         public void CleanUpNativeData(IntPtr pNativeData)
         {
-            if (pNativeData != IntPtr.Zero)
-                Marshal.FreeHGlobal(pNativeData);
+            Marshal.FreeHGlobal(pNativeData);
         }
 
         /// <summary>

@@ -311,19 +311,6 @@ void RegisterCallResult(tachyon_fn fn, uint64_t call)
     pthread_mutex_unlock(&lock);
 }
 
-void UnregisterCallResult(tachyon_fn fn, uint64_t call)
-{
-    pthread_mutex_lock(&lock);
-    for (registered_t **r = &call_results; *r; r = &(*r)->next)
-        if ((*r)->call == call && (*r)->fn == fn) {
-            registered_t *found = *r;
-            *r = found->next;
-            free(found);
-            break;
-        }
-    pthread_mutex_unlock(&lock);
-}
-
 void RegisterCallback(tachyon_fn fn, uint32_t callbackId)
 {
     pthread_mutex_lock(&lock);
