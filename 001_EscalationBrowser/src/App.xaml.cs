@@ -121,7 +121,7 @@ namespace EscalationBrowser
             }
         }
 
-        private async void Application_Exit(object sender, ExitEventArgs e)
+        private void Application_Exit(object sender, ExitEventArgs e)
         {
             // The flag stops the pump loop, and the Abort covers a thread caught in Sleep.
             stopThread = true;
@@ -132,8 +132,15 @@ namespace EscalationBrowser
             SteamAPI.Shutdown();
             
             // Runs after Steam is shut down. An exit before startup connected to Tachyon still
-            // goes through this call.
-            await Tachyon.ClosePersistentConnection().RunAsTask<PersistentConnectionResponse_t>();
+            // goes through this call. The pump thread is stopped and the dispatcher ends with
+            // this handler, so once Tachyon was started the reply is pumped here until the call
+            // has finished.
+            var closeTask = Tachyon.ClosePersistentConnection().RunAsTask<PersistentConnectionResponse_t>();
+            while (callbackThread != null && !closeTask.IsCompleted)
+            {
+                Tachyon.RunCallbacks();
+                Thread.Sleep(100);
+            }
             Tachyon.Shutdown();
             try
             {
@@ -322,9 +329,16 @@ namespace EscalationBrowser
                         LookupPersonaName(ep);
 
                     // Waits on every persona lookup queued so far, not only this team's, so the
-                    // dictionary reads below cannot miss a key. The task list is never cleared, so
-                    // completed tasks build up over the app's lifetime.
-                    await Task.WhenAll(personaIdLookupTasks);
+                    // dictionary reads below cannot miss a key. The list is cleared afterwards, so a
+                    // failed lookup fails this poll only and is tried again on the next one.
+                    try
+                    {
+                        await Task.WhenAll(personaIdLookupTasks);
+                    }
+                    finally
+                    {
+                        personaIdLookupTasks.Clear();
+                    }
                     rankedGamesList.Add(new MatchMakerItem()
                     {
                         Name = "Ranked " + rankedGameCounter,

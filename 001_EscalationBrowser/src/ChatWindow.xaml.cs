@@ -65,13 +65,24 @@ namespace EscalationBrowser
             // Callbacks are registered before the join so that events arriving while the join is
             // awaited are handled.
             RegisterForCallbacks();
-            await JoinGeneralChat();
+            try
+            {
+                await JoinGeneralChat();
+            }
+            catch (Exception ex)
+            {
+                // A failed join or persona list closes the window instead of crashing the app.
+                MessageBox.Show(string.Format("Could not join the chat: {0}", ex.Message));
+                Close();
+            }
         }
 
         private void Window_Unloaded(object sender, RoutedEventArgs e)
         {
-            // The room id was stored as the channel tooltip when the room was joined.
-            Chat.LeaveRoom(Guid.Parse(Channel.ToolTip.ToString()));
+            // The room id was stored as the channel tooltip when the room was joined; it is unset
+            // while no join has finished.
+            if (Channel.ToolTip != null)
+                Chat.LeaveRoom(Guid.Parse(Channel.ToolTip.ToString()));
 
             chatResponse = null;
             roomPersonaResponse = null;
@@ -133,6 +144,9 @@ namespace EscalationBrowser
 
         private void Send_Click(object sender, RoutedEventArgs e)
         {
+            // Until the join has finished there is no room to send to.
+            if (Channel.ToolTip == null)
+                return;
             Chat.SendRoomChatMessage(Guid.Parse(Channel.ToolTip.ToString()), Message.Text);
             Message.Text = "";
             Message.Focus();

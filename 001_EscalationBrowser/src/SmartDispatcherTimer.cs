@@ -6,7 +6,8 @@ namespace EscalationBrowser
 {
     /// <summary>
     /// A DispatcherTimer that awaits TickTask on each tick. When IsReentrant is false, a tick that
-    /// comes while the previous TickTask is still running is skipped.
+    /// comes while the previous TickTask is still running is skipped. A TickTask that fails ends
+    /// that tick only; the timer goes on.
     /// </summary>
     public class SmartDispatcherTimer : DispatcherTimer
     {
@@ -26,6 +27,7 @@ namespace EscalationBrowser
                 {
                     await TickTask();
                 }
+                catch (Exception) { }
                 finally
                 {
                     running = false;

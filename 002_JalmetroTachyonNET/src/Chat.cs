@@ -159,6 +159,7 @@ namespace Jalmetro.TachyonNET
             public void Wrap(Internal.RoomPersonaListResponse_Internal_t wrapee)
             {
                 this.wrapee = wrapee;
+                _personas = null;
             }
 
             public TResult Result
@@ -177,8 +178,7 @@ namespace Jalmetro.TachyonNET
             {
                 get
                 {
-                    // The list is built once and cached, so a later Wrap call still returns
-                    // personas from the earlier reply.
+                    // The list is built once per wrapped reply and cached.
                     if (_personas == null)
                     {
                         List<Chat.Persona_t> personas = new List<Chat.Persona_t>();
@@ -201,7 +201,7 @@ namespace Jalmetro.TachyonNET
 
         /// <summary>
         /// Wraps a chat message event. The source and destination persona objects are created on
-        /// first read and then cached.
+        /// first read and then cached until the next Wrap.
         /// </summary>
         public class ChatNotification_t : ICallWraper<Internal.ChatNotification_Internal_t>, IPackedStringObject
         {
@@ -219,6 +219,7 @@ namespace Jalmetro.TachyonNET
             public void Wrap(Internal.ChatNotification_Internal_t wrapee)
 			{
                 this.wrapee = wrapee;
+                _destination = _source = null;
 			}
 
             public TResult Result
@@ -282,6 +283,7 @@ namespace Jalmetro.TachyonNET
             public void Wrap(Internal.RoomPersonaNotification_Internal_t wrapee)
             {
                 this.wrapee = wrapee;
+                _persona = null;
             }
 
             public TResult Result

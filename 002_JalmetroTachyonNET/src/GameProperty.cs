@@ -39,6 +39,7 @@ namespace Jalmetro.TachyonNET
             public void Wrap(Internal.GetGamePropertyResponse_Internal_t wrapee)
             {
                 this.wrapee = wrapee;
+                _items = null;
             }
 
             public TResult Result
@@ -47,8 +48,8 @@ namespace Jalmetro.TachyonNET
             }
 
             /// <summary>
-            /// Built once and cached; the indices run from 0 to count minus one, and items holds at
-            /// most 64 entries.
+            /// Built once per wrapped reply and cached; the indices run from 0 to count minus one, and
+            /// items holds at most 64 entries.
             /// </summary>
             public IList<Item> Items
             {
