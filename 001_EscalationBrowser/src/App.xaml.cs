@@ -155,8 +155,6 @@ namespace EscalationBrowser
         {
             // Task has to be made before the API call because steam was faster to respond than it took to make the task.
             var tcs = new TaskCompletionSource<byte[]>();
-            // The task is taken before the Steam call so the completion source is already in place
-            // when the callback runs.
             var ticketTask = tcs.Task;
 
             byte[] rgubTicket = new byte[] { 1, 2, 3, 4 };
@@ -174,13 +172,13 @@ namespace EscalationBrowser
                     {
                         // Assumes the ticket fits in 512 bytes. The buffer is then cut to the
                         // length Steam reports.
-                        byte[] ticket1 = new byte[512];
+                        byte[] ticket = new byte[512];
                         uint pcbTicket;
-                        SteamUser.GetEncryptedAppTicket(ticket1, ticket1.Length, out pcbTicket);
+                        SteamUser.GetEncryptedAppTicket(ticket, ticket.Length, out pcbTicket);
                         // We have to massage the array to only return what we want.
-                        ticket1 = ticket1.Take((int)pcbTicket).ToArray();
+                        ticket = ticket.Take((int)pcbTicket).ToArray();
 
-                        tcs.SetResult(ticket1);
+                        tcs.SetResult(ticket);
                     }
                     else
                     {
@@ -287,11 +285,11 @@ namespace EscalationBrowser
             // list updates never overlap.
             updateMatchMakerList.IsReentrant = false;
             updateMatchMakerList.Interval = TimeSpan.FromSeconds(10);
-            updateMatchMakerList.TickTask = bg;
+            updateMatchMakerList.TickTask = UpdateMatchMakerList_Tick;
             updateMatchMakerList.Start();
         }
 
-        private async Task bg()
+        private async Task UpdateMatchMakerList_Tick()
         {
             await LoadGameList();                
         }

@@ -206,11 +206,11 @@ namespace EscalationBrowser
 
         private void ViewProfileMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            var realParticipant = (ChatParticipant)ParticipantList.SelectedItem;
+            var participant = (ChatParticipant)ParticipantList.SelectedItem;
             // Nothing is opened when no participant is selected.
-            if (realParticipant == null)
+            if (participant == null)
                 return;
-            System.Diagnostics.Process.Start("http://www.ashesofthesingularity.com/metaverse#/personas/" + realParticipant.PersonaId.ToString());
+            System.Diagnostics.Process.Start("http://www.ashesofthesingularity.com/metaverse#/personas/" + participant.PersonaId.ToString());
         }
     }
 }

@@ -65,7 +65,7 @@ namespace EscalationBrowser
             // with one of the exceptions above.
             TaskCompletionSource<T> tcs = new TaskCompletionSource<T>();
             Task<T> task = tcs.Task;
-            var callResult =(Jalmetro.TachyonNET.CallResult<T>)api.OnResponse<T>(delegate (T msg, bool ioFail)
+            var callResult = api.OnResponse<T>(delegate (T msg, bool ioFail)
                     {
                         // Checks run in this order: IO failure, then a null response, then a
                         // not-OK result field.

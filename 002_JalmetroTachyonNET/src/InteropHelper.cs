@@ -26,8 +26,8 @@ namespace Jalmetro.TachyonNET
             {
                 count++;
             }
-            // If offset is already at or past the end, count stays 0 and GetString throws instead
-            // of returning an empty string.
+            // At the end of the buffer this returns an empty string; an offset past the end makes
+            // GetString throw.
             return Encoding.UTF8.GetString(source, offset, count);
         }
     }
